@@ -211,8 +211,10 @@ namespace NorvoTra.Tests
                 }
                 else if (antworten.ContainsKey(f.GetType()))
                 {
+                    // erst nach diesem Tick, damit eine Meldung aus der Antwort wieder beantwortet wird
                     erledigt.Add(f);
-                    antworten[f.GetType()](f);
+                    Form dialog = f;
+                    f.BeginInvoke((Action)(() => antworten[dialog.GetType()](dialog)));
                 }
             }
         }
