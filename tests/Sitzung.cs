@@ -75,17 +75,9 @@ namespace NorvoTra.Tests
 
         Sitzung(string[] konfig)
         {
-            foreach (string d in new[] { Path.GetDirectoryName(KonfigDatei), Daten })
+            if (Directory.Exists(Home))
             {
-                if (Directory.Exists(d))
-                {
-                    Directory.Delete(d, true);
-                }
-            }
-            Directory.CreateDirectory(Home);
-            foreach (string f in Directory.GetFiles(Home))
-            {
-                File.Delete(f);
+                Directory.Delete(Home, true);
             }
             Directory.CreateDirectory(Path.Combine(Daten, "scan"));
             Environment.SetEnvironmentVariable("OPTICON_STUB_PORT", "3");

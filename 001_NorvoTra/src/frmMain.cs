@@ -174,10 +174,8 @@ namespace NorvoTra
                 do_debug = config.GetBool("mail", "debug", false);
 
                 versand_methode = config.GetInt("versand", "methode", -1);
-                // Only a value of 1 or more counts as an explicit choice; a missing key (-1) and 0
-                // both fall back to the legacy "lokal/ist_lokal" flag, so vm_mail can only be
-                // reached through this fallback and never by setting methode=0.
-                if (versand_methode < 1)
+                // ohne Versandmethode (-1) gilt das alte Kennzeichen "lokal/ist_lokal"
+                if (versand_methode < 0)
                 {
                     old_scanner = config.GetBool("lokal", "ist_lokal", false);
                     if (old_scanner)
