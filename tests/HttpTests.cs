@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using IxtaNo;
@@ -19,8 +18,7 @@ namespace NorvoTra.Tests
 
         void Starten(Sitzung s)
         {
-            s.Dienst("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrderServer.exe") +
-                " " + port + " " + eingang + " kunde geheim", port);
+            s.Bestellserver(port, eingang);
             Sitzung.ScanDatei("1", "B1", "B2");
             Sitzung.ScanDatei("2", "B3");
             s.Starten();

@@ -54,8 +54,7 @@ namespace NorvoTra.Tests
             Sitzung.Lauf(s =>
             {
                 string eingang = Path.Combine(Sitzung.Home, "server.txt");
-                s.Dienst("mono", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "OrderServer.exe") +
-                    " " + port + " " + eingang + " kunde geheim", port);
+                s.Bestellserver(port, eingang);
                 s.Antwort<frm_config>(f =>
                 {
                     Wert(f, "http", "username", "kunde");

@@ -91,7 +91,7 @@ namespace NorvoTra.Tests
             timer.Start();
         }
 
-        public static void Konfiguration(params string[] eintraege)
+        static void Konfiguration(string[] eintraege)
         {
             Dictionary<string, string> werte = new Dictionary<string, string>();
             foreach (string e in eintraege)
@@ -237,6 +237,14 @@ namespace NorvoTra.Tests
                 }
             }
             throw new Exception(programm + " antwortet nicht auf Port " + port);
+        }
+
+        /// <summary>
+        /// der Stand-in des Bestell-Servers, mit Login kunde/geheim
+        /// </summary>
+        public void Bestellserver(int port, string eingang)
+        {
+            Dienst("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrderServer.exe") + " " + port + " " + eingang + " kunde geheim", port);
         }
 
         public static int FreierPort()
