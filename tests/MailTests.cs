@@ -129,19 +129,27 @@ namespace NorvoTra.Tests
         }
 
         [Fact]
-        public void Alte_Dateien_senden_mailt_jede_liegengebliebene_Sendedatei()
+        public void Alte_Dateien_senden_fragt_die_Anmeldung_und_mailt_jede_liegengebliebene_Sendedatei()
         {
             Sitzung.Lauf(s =>
             {
                 Mailserver(s);
+                s.Login(null, null);
                 s.Starten();
                 File.WriteAllText(Path.Combine(Sitzung.Daten, "email", "kanban-1.send.xml"), "<ELBETO_KANBANORDER/>");
                 File.WriteAllText(Path.Combine(Sitzung.Daten, "email", "kanban-2.send.xml"), "<ELBETO_KANBANORDER/>");
                 s.Klick("btn_send_old");
+                Assert.Single(s.Dialogtitel);
+                Assert.Empty(Mails());
+                Assert.Equal(2, Sitzung.Dateien("email").Length);
+                s.Login("kunde", "geheim");
+                s.Klick("btn_send_old");
+                Assert.Equal(2, s.Dialogtitel.Count);
+                Assert.Empty(s.Meldungen);
                 Assert.Equal(2, Mails().Length);
                 Assert.Empty(Sitzung.Dateien("email"));
                 Assert.Equal(new[] { "kanban-1.send.xml", "kanban-2.send.xml" }, Sitzung.Dateien("email_erledigt"));
-            }, Smtp());
+            }, Smtp("mail/smtp_use_auth=1"));
         }
 
         [Fact]

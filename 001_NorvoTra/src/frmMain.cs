@@ -917,6 +917,13 @@ namespace NorvoTra
         /// </summary>
         void send_old_files()
             {
+                if (smtp_use_auth)
+                {
+                    if (!get_smtp_login())
+                    {
+                        return;
+                    }
+                }
                 List<string> maildateien = build_file_list(data_maildir, "kanban-*.send.xml");
                 send_files(maildateien);
             }
