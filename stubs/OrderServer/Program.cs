@@ -1,8 +1,9 @@
 // STAND-IN für den Bestell-Server, an den frmMain.senden_http() die Kanban-Boxen schickt; der echte
 // Server ist hier nicht zu haben. Aufruf: mono OrderServer.exe <port> <datei> [<benutzer> <passwort>]
-// Nimmt auf http://127.0.0.1:<port>/ die Formularfelder username, password, custno und boxid[0..n-1]
-// an, hängt jede angenommene Box als Zeile "<custno>;<boxid>" an <datei> und antwortet
-// "0:<n> Boxen angenommen", sonst "<code>:<Grund>" (1 Login falsch, 2 Kundennummer fehlt, 3 keine Boxen).
+// Nimmt auf http://+:<port>/ (jeder Host-Name, auch über einen Proxy) die Formularfelder username,
+// password, custno und boxid[0..n-1] an, hängt jede angenommene Box als Zeile "<custno>;<boxid>" an
+// <datei> und antwortet "0:<n> Boxen angenommen", sonst "<code>:<Grund>" (1 Login falsch,
+// 2 Kundennummer fehlt, 3 keine Boxen).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -21,9 +22,9 @@ namespace OrderServer
             string benutzer = (args.Length > 3) ? args[2] : null;
             string passwort = (args.Length > 3) ? args[3] : null;
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + args[0] + "/");
+            listener.Prefixes.Add("http://+:" + args[0] + "/");
             listener.Start();
-            Console.WriteLine("OrderServer wartet auf http://127.0.0.1:" + args[0] + "/");
+            Console.WriteLine("OrderServer wartet auf http://+:" + args[0] + "/ (jeder Host-Name)");
             while (true)
             {
                 HttpListenerContext ctx = listener.GetContext();
