@@ -114,7 +114,7 @@ namespace NorvoTra.Tests
         }
 
         [Fact]
-        public void Unerreichbarer_Smtp_Server_meldet_und_die_Scan_Dateien_bleiben()
+        public void Unerreichbarer_Smtp_Server_oder_fehlende_Kopie_meldet_und_die_Scan_Dateien_bleiben()
         {
             Sitzung.Lauf(s =>
             {
@@ -124,6 +124,15 @@ namespace NorvoTra.Tests
                 s.Meldung("Fehler beim Senden der Mail");
                 Assert.Single(Sitzung.Dateien("scan"));
                 Assert.Empty(Sitzung.Dateien("email"));
+                Assert.Empty(Sitzung.Dateien("email_erledigt"));
+
+                // ohne Ordner email_tmp gibt es keine Kopie zum Anhängen
+                Directory.Delete(Path.Combine(Sitzung.Daten, "email_tmp"), true);
+                s.Meldungen.Clear();
+                s.Klick("btn_senden");
+                s.Meldung("Kann Sende-Datei nicht kopieren");
+                s.Meldung("Fehler beim Senden der Mail");
+                Assert.Single(Sitzung.Dateien("scan"));
                 Assert.Empty(Sitzung.Dateien("email_erledigt"));
             }, Smtp());
         }

@@ -332,7 +332,7 @@ namespace NorvoTra
                     config_ok = false;
                     return;
                 }
-                if (mail_methode == "smtp")
+                if ((mail_methode == "smtp") || (mail_methode == "smtp-ssl"))
                 {
                     if (smtp_server.Length < 1)
                     {
@@ -444,6 +444,7 @@ namespace NorvoTra
                 if (!f_scanner.Connected)
                 {
                     MessageBox.Show(LocRM.GetString("Scanner_kann_nicht_gelesen_werden"));
+                    return false;
                 }
                 int anz = f_scanner.Barcodes.Count;
                 if (anz > 0)
@@ -452,13 +453,15 @@ namespace NorvoTra
                     {
                         // A file is only written when there are barcodes, so an empty scan creates
                         // no file and the send step later finds nothing.
-                        StreamWriter sw = new StreamWriter(dn);
-                        foreach (string bc in f_scanner.Barcodes)
+                        using (StreamWriter sw = new StreamWriter(dn))
                         {
-                            sw.WriteLine(bc);
+                            foreach (string bc in f_scanner.Barcodes)
+                            {
+                                sw.WriteLine(bc);
+                            }
+                            sw.Flush();
+                            sw.Dispose();
                         }
-                        sw.Flush();
-                        sw.Dispose();
                         MessageBox.Show(string.Format(LocRM.GetString("X_Barcodes_gescannt_und_gesichert"), anz.ToString()));
                     }
                     catch (Exception ex)
@@ -468,6 +471,8 @@ namespace NorvoTra
                             LocRM.GetString("Fehler_beim_Sichern"));
                         // On a write error the barcodes stay on the scanner and are not cleared,
                         // so nothing scanned is lost; the method returns before ClearBarcodes.
+                        // A partly written scan file is deleted, so its barcodes are not sent twice.
+                        delete_file(dn);
                         f_scanner.Connected = false;
                         return false;
                     }
@@ -534,10 +539,8 @@ namespace NorvoTra
             private void configure()
             {
                 frm_config cf = new frm_config(config);
-                cf.ShowDialog();
-                // This checks the main form's DialogResult, not the one returned by the settings
-                // dialog.
-                if (this.DialogResult == System.Windows.Forms.DialogResult.Abort)
+                // Abbruch im Einstellungsdialog beendet das Programm
+                if (cf.ShowDialog() == System.Windows.Forms.DialogResult.Abort)
                 {
                     this.Close();
                     return;
@@ -1236,8 +1239,9 @@ namespace NorvoTra
                 }
                 catch (Exception ex)
                 {
-                    stm.Close();
-                    stm.Dispose();
+                    // stm is already closed and null when only the rename failed
+                    stm?.Close();
+                    stm?.Dispose();
                     // die temporäre Datei wieder löschen
                     try
                     {
@@ -1389,9 +1393,9 @@ namespace NorvoTra
                 string real_fn = copy_sendfile(file_to_send);
                 if (real_fn.Length < 1)
                 {
-                    // Returning here does not throw, so the caller still moves the file to the
-                    // done folder although nothing was sent.
-                    return;     // error wird bereits in copy_sendfile() gemeldet
+                    // The error is thrown, so the caller leaves the file in place and does not
+                    // move it as sent.
+                    throw new IOException(LocRM.GetString("Kann_Sende_Datei_nicht_kopieren") + " ->\r\n" + file_to_send);
                 }
                 // Anhang erstellen
                 Attachment data = new Attachment(real_fn, "text/xml");
@@ -1467,10 +1471,13 @@ namespace NorvoTra
                         sErr2 = LocRM.GetString("Unbekannter_Fehler"); break;
                 }
                 MessageBox.Show(smpte + sErr2);
+                    msg.Dispose();
+                    client.Dispose();
                     // The exception is rethrown after the message so the caller leaves the file in
                     // place and does not move it.
                     throw ex;
                 }
+                client.Dispose();
                 client = null;
                 msg.Attachments.Clear();
                 // alle Objekte freigeben

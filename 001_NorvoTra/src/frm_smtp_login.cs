@@ -25,7 +25,7 @@ namespace NorvoTra
         {
             get
             {
-                return this.inp_password.Text.Trim();
+                return this.inp_password.Text;
             }
             set
             {

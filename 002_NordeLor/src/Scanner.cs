@@ -43,7 +43,10 @@ namespace NordeLor
                     continue;
                 code = Opticon.csp2.GetSystemStatus();
                 if ( code < 0 )
+                {
+                    Opticon.csp2.Restore();
                     continue;
+                }
                 // Releases the port again after a successful probe, so Connect can open it later.
                 Opticon.csp2.Restore();
                 return portnr;
@@ -89,7 +92,10 @@ namespace NordeLor
                 throw new ElbetoScannerException("Unable to connect scanner on port "+f_port);
             code = Opticon.csp2.GetSystemStatus();
             if ( code < 0 )
+            {
+                Opticon.csp2.Restore();
                 throw new ElbetoScannerException("Unable to get System-Status on port "+f_port);
+            }
             f_connected = true;
             // Barcodes are loaded on every connect. If the read throws, the scanner still counts
             // as connected.

@@ -36,6 +36,8 @@ namespace IxtaNo
         f_loaded = true;
       }
       catch {
+        // a partly loaded document (e.g. its declaration) is dropped
+        f_doc = new XmlDocument();
         create_empty_document();
         f_loaded = false;
       }
@@ -44,7 +46,7 @@ namespace IxtaNo
 
     private void create_empty_document()
     {
-      f_doc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
+      f_doc.AppendChild(f_doc.CreateXmlDeclaration("1.0", "UTF-8", "yes"));
       f_rootnode = f_doc.CreateElement("ElbetoConfig");
       f_doc.AppendChild(f_rootnode);
       f_rootnode = f_doc.DocumentElement;
