@@ -460,7 +460,6 @@ namespace NorvoTra
                                 sw.WriteLine(bc);
                             }
                             sw.Flush();
-                            sw.Dispose();
                         }
                         MessageBox.Show(string.Format(LocRM.GetString("X_Barcodes_gescannt_und_gesichert"), anz.ToString()));
                     }
