@@ -152,7 +152,7 @@ namespace NorvoTra
              */
             private void internal_config_lesen()
             {
-                bool old_scanner = false;
+                bool ist_lokal = false;
                 config_ok = true;
                 if (!config.Loaded)
                 {
@@ -177,8 +177,8 @@ namespace NorvoTra
                 // ohne Versandmethode (-1) gilt das alte Kennzeichen "lokal/ist_lokal"
                 if (versand_methode < 0)
                 {
-                    old_scanner = config.GetBool("lokal", "ist_lokal", false);
-                    if (old_scanner)
+                    ist_lokal = config.GetBool("lokal", "ist_lokal", false);
+                    if (ist_lokal)
                     {
                         versand_methode = vm_lokal;
                     }
@@ -784,10 +784,10 @@ namespace NorvoTra
                 reqparm.Add("custno", send_kdnr);
                 // die Barcode's
                 int zeile = 0;
-                foreach (string f in all_lines)
+                foreach (string s in all_lines)
                 {
                     string pname = "boxid[" + zeile.ToString() + "]";
-                    string value = f;
+                    string value = s;
                     reqparm.Add(pname, value);
                     zeile++;
                 }
@@ -801,19 +801,19 @@ namespace NorvoTra
                         _ = cl.Headers.AllKeys;
                         responsebytes = cl.UploadValues(http_kanban_versand_url, reqparm);
                     }
-                    catch (System.Net.WebException frm_ex)
+                    catch (System.Net.WebException web_ex)
                     {
                         // For a protocol error the server's response body is shown before the
                         // exception text, since it often holds the server's own message.
-                        if (frm_ex.Status == System.Net.WebExceptionStatus.ProtocolError)
+                        if (web_ex.Status == System.Net.WebExceptionStatus.ProtocolError)
                         {
-                            var resp = (System.Net.HttpWebResponse)frm_ex.Response;
+                            var resp = (System.Net.HttpWebResponse)web_ex.Response;
                             using (var sr = new StreamReader(resp.GetResponseStream()))
                             {
                                 MessageBox.Show(sr.ReadToEnd());
                             }
                         }
-                        MessageBox.Show(frm_ex.Message);
+                        MessageBox.Show(web_ex.Message);
                         return;
 
                     }
