@@ -787,8 +787,7 @@ namespace NorvoTra
                 foreach (string s in all_lines)
                 {
                     string pname = "boxid[" + zeile.ToString() + "]";
-                    string value = s;
-                    reqparm.Add(pname, value);
+                    reqparm.Add(pname, s);
                     zeile++;
                 }
                 byte[] responsebytes = null;
@@ -807,8 +806,7 @@ namespace NorvoTra
                         // exception text, since it often holds the server's own message.
                         if (web_ex.Status == System.Net.WebExceptionStatus.ProtocolError)
                         {
-                            var resp = (System.Net.HttpWebResponse)web_ex.Response;
-                            using (var sr = new StreamReader(resp.GetResponseStream()))
+                            using (var sr = new StreamReader(web_ex.Response.GetResponseStream()))
                             {
                                 MessageBox.Show(sr.ReadToEnd());
                             }
@@ -1346,7 +1344,7 @@ namespace NorvoTra
                 client.UseDefaultCredentials = defaultCredentialsVerwenden;
                 if (smtp_use_auth)
                 {
-                    client.Credentials = (ICredentialsByHost)smtp_login;
+                    client.Credentials = smtp_login;
                     string dummypw = "";
                     // The password is replaced by one '?' per character so the debug output shows
                     // only its length, e.g. "abc" as "???".
